@@ -106,7 +106,7 @@ namespace xmlvalid
                 // exceptions, so reading continues past them.
                 settings.ValidationEventHandler += new ValidationEventHandler(xmlSettingsValidationEventHandler);
 
-                XmlReader reader = XmlReader.Create(args[0], settings);
+                using XmlReader reader = XmlReader.Create(args[0], settings);
 
                 /*
                  * Przechodź przez plik do końca dla walidacji -
